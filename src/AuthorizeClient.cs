@@ -73,7 +73,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 // Tokens count as expired 30 minutes early: an ExpiryDate of 12:00 triggers a new
                 // session from 11:30.
                 logger.Info(string.Format("{0} : Session Token expired for {1} ", RequestIdentifier, partnerUsername) + string.Format("expired on {0}", objot.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
-                CacheEngine.Refresh(key, GetSessionTokenAsync(URL));
+                CacheEngine.Refresh(key, objot = GetSessionTokenAsync(URL));
             }
 
             else

@@ -129,5 +129,17 @@ namespace Tests
             var service = Service(standIn.Url);
             Assert.Equal(service.GetPartnerTokenFromCache("partner", standIn.Url), service.GetPartnerTokenFromCache("partner", standIn.Url));
         }
+
+        [Fact]
+        public void SessionIsRenewedAfterItExpires()
+        {
+            using (var shortSessions = new StandIn(2))
+            {
+                var service = Service(shortSessions.Url);
+                Assert.Equal(2, service.FineEnquiry(NoticeEnquiryActions.VehicleRegistrationNumber, "CA123456").Fines.Count);
+                System.Threading.Thread.Sleep(2500);
+                Assert.Equal(2, service.FineEnquiry(NoticeEnquiryActions.VehicleRegistrationNumber, "CA123456").Fines.Count);
+            }
+        }
     }
 }
