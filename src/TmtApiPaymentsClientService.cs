@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json;
@@ -45,7 +46,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
             {
                 var httpClient = GetAuthorizeWebClient(URL);
 
-                var response = httpClient.DownloadData(string.Format("{0}/fine?attribute={1}&value={2}", URL, (int)attribute, value));
+                var response = httpClient.DownloadData(string.Format("{0}/fine?attribute={1}&value={2}", URL, (int)attribute, Uri.EscapeDataString(value)));
                 //convert the response data into a string format
                 string json = Encoding.UTF8.GetString(response);
                 FineEnquiryResponse objot = JsonConvert.DeserializeObject<FineEnquiryResponse>(json);
@@ -90,7 +91,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
             {
                 var httpClient = GetAuthorizeWebClient(URL);
 
-                var response = httpClient.DownloadData(string.Format("{0}/fine?attribute={1}&value={2}", URL, (int)attribute, value));
+                var response = httpClient.DownloadData(string.Format("{0}/fine?attribute={1}&value={2}", URL, (int)attribute, Uri.EscapeDataString(value)));
                 //convert the response data into a string format
                 string json = Encoding.UTF8.GetString(response);
                 FineEnquiryResponse objot = JsonConvert.DeserializeObject<FineEnquiryResponse>(json);
@@ -204,9 +205,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 NameValueCollection formData = new NameValueCollection();
                 formData.Add("freshFine", request.freshFine.ToString());
                 formData.Add("noticeNumber", request.noticeNumber);
-                // Numbers are formatted with the current culture, so the decimal separator may be
-                // a comma, e.g. 12,5.
-                formData.Add("paymentAmount", request.paymentAmount.ToString());
+                formData.Add("paymentAmount", request.paymentAmount.ToString(CultureInfo.InvariantCulture));
                 // paymentDate is always the local date at the moment of the call, in the current
                 // culture's short date format; request.paymentDate is not sent.
                 formData.Add("paymentDate", DateTime.Now.ToShortDateString());
@@ -257,8 +256,8 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 formData.Add("TransactionId", request.TransactionId.ToString());
                 formData.Add("NoticeNumber", request.NoticeNumber);
                 formData.Add("ReceiptNumber", request.ReceiptNumber.ToString());
-                formData.Add("Amount", request.Amount.ToString());
-                // Amount and CancelDate use the current culture's ToString formats.
+                formData.Add("Amount", request.Amount.ToString(CultureInfo.InvariantCulture));
+                // CancelDate uses the current culture's ToString format.
                 formData.Add("CancelDate", request.CancelDate.ToString());
                 formData.Add("CancelReason", request.CancelReason);
                 formData.Add("PaymentProvider", request.PaymentProvider.ToString());

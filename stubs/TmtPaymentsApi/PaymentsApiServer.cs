@@ -171,8 +171,8 @@ namespace TmtPaymentsApi
                 result = PaymentResult.DuplicatePayment;
             else
             {
-                // The client formats the amount with the current culture.
-                float amount = float.Parse(form["paymentAmount"], CultureInfo.CurrentCulture);
+                // The client formats the amount with the invariant culture.
+                float amount = float.Parse(form["paymentAmount"], CultureInfo.InvariantCulture);
                 string transactionId = Guid.NewGuid().ToString("N");
                 payments[transactionId] = new RegisterPaymentRequest { noticeNumber = fine.NoticeNumber, receiptNumber = form["receiptNumber"], paymentAmount = amount };
                 result = amount < fine.TotalAmountDue ? PaymentResult.UnderPayment : amount > fine.TotalAmountDue ? PaymentResult.OverPayment : PaymentResult.PaymentProcessedSuccessfully;
