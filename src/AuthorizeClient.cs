@@ -22,7 +22,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
         /// </summary>
         protected static string DECRYPTION_KEY { get; set; }
 
-        private SessionResponse GetSessionTokenAsync(string URL)
+        private SessionResponse GetSessionToken(string URL)
         {
             WebClient client = new WebClient();
             string method = "POST";
@@ -31,10 +31,10 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
 
             // The stored partner password is ciphertext; only the decrypted form is posted to
             // /session.
-            string key = AesOperation.DecryptString(DECRYPTION_KEY, Globals.partnerCredentials.Password);
+            string password = AesOperation.DecryptString(DECRYPTION_KEY, Globals.partnerCredentials.Password);
 
             formData.Add("Username", Globals.partnerCredentials.Username);
-            formData.Add("Password", key);
+            formData.Add("Password", password);
 
             
             var response = client.UploadValues(URL + "/session", method, formData);
@@ -42,15 +42,15 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
 
             // convert the response data into a JSON String
             string json = Encoding.UTF8.GetString(response);
-            SessionResponse objot = JsonConvert.DeserializeObject<SessionResponse>(json);
+            SessionResponse sessionResponse = JsonConvert.DeserializeObject<SessionResponse>(json);
 
             // The logged expiry is 30 minutes before the server's, matching the refresh point in
             // GetPartnerTokenFromCache.
-            if (!string.IsNullOrEmpty(objot.SessionToken))
-                logger.Debug(string.Format("{0} : New Session Token Generated for {1} expires on {2}", RequestIdentifier, Globals.partnerCredentials.Username, objot.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
+            if (!string.IsNullOrEmpty(sessionResponse.SessionToken))
+                logger.Debug(string.Format("{0} : New Session Token Generated for {1} expires on {2}", RequestIdentifier, Globals.partnerCredentials.Username, sessionResponse.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
          
 
-            return objot;
+            return sessionResponse;
 
         }
 
@@ -59,29 +59,29 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
             // The key is the plain concatenation of username and URL, so the same user against two
             // base URLs gets two tokens.
             string key = partnerUsername + URL;
-            var objot = CacheEngine.Get<SessionResponse>(key);
+            var sessionResponse = CacheEngine.Get<SessionResponse>(key);
 
-            if (objot == null)
+            if (sessionResponse == null)
             {
-                objot = this.GetSessionTokenAsync(URL);
-                CacheEngine.Add(key, objot);
-                logger.Info(string.Format("{0} : Token Cached for {1} ", RequestIdentifier, partnerUsername) + string.Format("expires {0}", objot.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
+                sessionResponse = this.GetSessionToken(URL);
+                CacheEngine.Add(key, sessionResponse);
+                logger.Info(string.Format("{0} : Token Cached for {1} ", RequestIdentifier, partnerUsername) + string.Format("expires {0}", sessionResponse.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
             }
 
-            else if (DateTime.Now > objot.ExpiryDate.Subtract(new TimeSpan(0, 30, 0)))
+            else if (DateTime.Now > sessionResponse.ExpiryDate.Subtract(new TimeSpan(0, 30, 0)))
             {
                 // Tokens count as expired 30 minutes early: an ExpiryDate of 12:00 triggers a new
                 // session from 11:30.
-                logger.Info(string.Format("{0} : Session Token expired for {1} ", RequestIdentifier, partnerUsername) + string.Format("expired on {0}", objot.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
-                CacheEngine.Refresh(key, objot = GetSessionTokenAsync(URL));
+                logger.Info(string.Format("{0} : Session Token expired for {1} ", RequestIdentifier, partnerUsername) + string.Format("expired on {0}", sessionResponse.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
+                CacheEngine.Refresh(key, sessionResponse = GetSessionToken(URL));
             }
 
             else
             {
-                logger.Info(string.Format("{0} : Session Token used for {1} ", RequestIdentifier, partnerUsername) + string.Format("expires {0}", objot.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
+                logger.Info(string.Format("{0} : Session Token used for {1} ", RequestIdentifier, partnerUsername) + string.Format("expires {0}", sessionResponse.ExpiryDate.Subtract(new TimeSpan(0, 30, 0))));
             }
 
-            return objot.SessionToken;
+            return sessionResponse.SessionToken;
         }
 
         protected WebClient GetAuthorizeWebClient(string URL)
@@ -95,7 +95,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 WebClient client = new WebClient();
                 client.Headers.Add("Authorization", "SessionToken " + GetPartnerTokenFromCache(Globals.partnerCredentials.Username, URL));
               
-                    logger.Info(string.Format(""));
+                logger.Info(string.Empty);
               
                 return client;
             }
