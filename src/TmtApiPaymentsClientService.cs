@@ -49,10 +49,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 var response = httpClient.DownloadData(string.Format("{0}/fine?attribute={1}&value={2}", URL, (int)attribute, Uri.EscapeDataString(value)));
                 //convert the response data into a string format
                 string json = Encoding.UTF8.GetString(response);
-                FineEnquiryResponse objot = JsonConvert.DeserializeObject<FineEnquiryResponse>(json);
-
-
-                return objot;
+                return JsonConvert.DeserializeObject<FineEnquiryResponse>(json);
             }
             catch (WebException WebEx)
             {
@@ -94,15 +91,15 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 var response = httpClient.DownloadData(string.Format("{0}/fine?attribute={1}&value={2}", URL, (int)attribute, Uri.EscapeDataString(value)));
                 //convert the response data into a string format
                 string json = Encoding.UTF8.GetString(response);
-                FineEnquiryResponse objot = JsonConvert.DeserializeObject<FineEnquiryResponse>(json);
+                FineEnquiryResponse fineEnquiryResponse = JsonConvert.DeserializeObject<FineEnquiryResponse>(json);
                 // A 400 on one charge lookup gives that fine an empty list. Any other charge
                 // failure aborts the whole enquiry as UncaughtException.
-                foreach(FineDetail fine in objot.Fines)
+                foreach(FineDetail fine in fineEnquiryResponse.Fines)
                 {
                     RequestChargeResponse requestChargeResponse = RequestCharge(fine.NoticeNumber);
                     fine.Charges = requestChargeResponse.Charges;                    
                 }
-                return objot;
+                return fineEnquiryResponse;
             }
             catch (WebException WebEx)
             {
@@ -178,9 +175,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 var response = httpClient.DownloadData(string.Format("{0}/evidence?evidenceToken={1}&includeImage={2}", URL, evidenceToken, includeImage));
                 //convert the response data into a string format
                 string json = Encoding.UTF8.GetString(response);
-                EvidenceResponse objot = JsonConvert.DeserializeObject<EvidenceResponse>(json);
-
-                return objot;
+                return JsonConvert.DeserializeObject<EvidenceResponse>(json);
 
             }
             catch (Exceptions.EvidenceException)
@@ -219,16 +214,16 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 var response = httpClient.UploadValues(URL + "/payment", method, formData);
 
                 string json = Encoding.UTF8.GetString(response);
-                RegisterPaymentResponse objot = JsonConvert.DeserializeObject<RegisterPaymentResponse>(json);
+                RegisterPaymentResponse registerPaymentResponse = JsonConvert.DeserializeObject<RegisterPaymentResponse>(json);
                
                 // Maps the raw server code onto the enum, e.g. 7 becomes DuplicatePayment and an
                 // unlisted 5 becomes UnknownCodeResponse. ResultCode itself is left as received.
-                if (Enum.IsDefined(typeof(PaymentResult), objot.ResultCode))
-                    objot.PaymentResult = (PaymentResult)objot.ResultCode;
+                if (Enum.IsDefined(typeof(PaymentResult), registerPaymentResponse.ResultCode))
+                    registerPaymentResponse.PaymentResult = (PaymentResult)registerPaymentResponse.ResultCode;
                 else
-                    objot.PaymentResult = PaymentResult.UnknownCodeResponse;
+                    registerPaymentResponse.PaymentResult = PaymentResult.UnknownCodeResponse;
 
-                return objot;
+                return registerPaymentResponse;
 
             }
             catch (Exceptions.RegisterPaymentException)
@@ -267,9 +262,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
                 var response = httpClient.UploadValues(URL + "/payment", method, formData);
 
                 string json = Encoding.UTF8.GetString(response);
-                CancelPaymentResponse objot = JsonConvert.DeserializeObject<CancelPaymentResponse>(json);
-               
-                return objot;
+                return JsonConvert.DeserializeObject<CancelPaymentResponse>(json);
             }
             catch (Exceptions.CancelPaymentException)
             {
