@@ -12,7 +12,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
     {
         static ILog logger = LogManager.GetLogger("TMTSessionLogging");
         public static Cache Cache { get; set; } = new Cache();
-        private static readonly object obj = new object();
+        private static readonly object cacheLock = new object();
 
         public static void Add(string Key, object Value)
         {
@@ -37,7 +37,7 @@ namespace Brameno.MelbeBex.TMTPaymentApiClient
         public static bool Has(string Key)
         {
             // Only this presence check is locked; the other reads and writes are not.
-            lock (obj)
+            lock (cacheLock)
                 return Cache[Key] != null;
         }
 
